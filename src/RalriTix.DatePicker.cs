@@ -127,6 +127,7 @@ namespace RalriTix.DatePicker
             set
             {
                 ViewState[ViewStateConstants.ValidationGroup.ToString()] = value;
+                btnDate.ValidationGroup = value;
             }
         }
 
@@ -261,6 +262,7 @@ namespace RalriTix.DatePicker
                 // value.
                 txtDate.Enabled = false;
                 btnDate.ImageUrl = "/images/plus.gif";
+                btnDate.AlternateText = CollapseButtonLabel;
 
                 // VisibleDate shows the month of the current value instead of the current month;
                 // an empty or unparseable box leaves the calendar unchanged.
@@ -275,6 +277,7 @@ namespace RalriTix.DatePicker
                 calDate.Visible = false;
                 txtDate.Enabled = true;
                 btnDate.ImageUrl = "/images/plus.gif";
+                btnDate.AlternateText = ExpandButtonLabel;
                 
             } 
         }
@@ -285,6 +288,7 @@ namespace RalriTix.DatePicker
             calDate.Visible = false;
             txtDate.Visible = true;
             btnDate.ImageUrl = "/images/plus.gif";
+            btnDate.AlternateText = ExpandButtonLabel;
             txtDate.Enabled = true;
             // The getter returns "d" when nothing is set, but a page can still set an empty
             // string, which falls back to the short date pattern.
@@ -304,6 +308,8 @@ namespace RalriTix.DatePicker
             // View state restored on postback fills the bag without calling the setter, so the
             // value is copied to the button here as well.
             btnDate.CausesValidation = CausesValidation;
+            btnDate.ValidationGroup = ValidationGroup;
+            btnDate.AlternateText = ExpandButtonLabel;
             // The naming container prefixes this ID, so several pickers on one page do not clash.
             txtDate.ID = "txtDate";
             calDate.Visible = false;
