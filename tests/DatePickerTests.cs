@@ -34,8 +34,8 @@ class Request
         Picker.ID = "picker";
         Page.Controls.Add(Picker);
         foreach (Control other in others) Page.Controls.Add(other);
-        Call("InitRecursive", (object) null);
-        if (viewState != null) Call("LoadViewStateRecursive", viewState);
+        Call(Page, "InitRecursive", (object) null);
+        if (viewState != null) Call(Page, "LoadViewStateRecursive", viewState);
         if (postedText != null)
         {
             var form = new NameValueCollection { { "picker$txtDate", postedText } };
@@ -53,17 +53,18 @@ class Request
 
     public string Render()
     {
-        typeof(Control).GetMethod("PreRenderRecursiveInternal", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Picker, null);
+        Call(Picker, "PreRenderRecursiveInternal");
         var writer = new StringWriter();
         Picker.RenderControl(new HtmlTextWriter(writer));
         return writer.ToString();
     }
 
-    public object SaveViewState() { return Call("SaveViewStateRecursive"); }
+    public object SaveViewState() { return Call(Page, "SaveViewStateRecursive"); }
 
-    object Call(string name, params object[] args)
+    /// <summary>Runs one of the framework's own lifecycle steps, which it keeps internal.</summary>
+    static object Call(Control target, string name, params object[] args)
     {
-        return typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Page, args);
+        return typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
     }
 }
 
