@@ -261,7 +261,7 @@ namespace RalriTix.DatePicker
                 // The box is disabled while the calendar is open, so the calendar decides the
                 // value.
                 txtDate.Enabled = false;
-                btnDate.ImageUrl = "/images/plus.gif";
+                btnDate.ImageUrl = "/images/minus.gif";
                 btnDate.AlternateText = CollapseButtonLabel;
 
                 // VisibleDate shows the month of the current value instead of the current month;

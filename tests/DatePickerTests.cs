@@ -110,11 +110,13 @@ public class DatePickerTests
         Assert.False(open.Picker.txtDate.Enabled);
         Assert.Equal(new DateTime(2026, 12, 25), open.Picker.calDate.SelectedDate);
         Assert.Equal(new DateTime(2026, 12, 25), open.Picker.calDate.VisibleDate);
+        Assert.Equal("/images/minus.gif", open.Picker.btnDate.ImageUrl);
 
         var close = new Request(new DatePicker(), open.SaveViewState(), "12/25/2026");
         close.Click();
         Assert.False(close.Picker.calDate.Visible);
         Assert.True(close.Picker.txtDate.Enabled);
+        Assert.Equal("/images/plus.gif", close.Picker.btnDate.ImageUrl);
     }
 
     [Theory]
