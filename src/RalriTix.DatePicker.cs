@@ -87,8 +87,7 @@ namespace RalriTix.DatePicker
                 try
                 {
                     if (txtDate.Text == "") return DateTime.MinValue;
-                    DateTime dtValue = DateTime.Parse(txtDate.Text);
-                    return dtValue;
+                    return DateTime.Parse(txtDate.Text);
                 }
                 catch (ArgumentNullException)
                 {
@@ -254,8 +253,7 @@ namespace RalriTix.DatePicker
         #region Event Handlers
         protected void btnDate_Click(object sender, EventArgs e)
         {
-            bool bIsVisible = calDate.Visible;
-            if (!bIsVisible)
+            if (!calDate.Visible)
             {
                 calDate.Visible = true;
                 // The box is disabled while the calendar is open, so the calendar decides the
