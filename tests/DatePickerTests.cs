@@ -75,7 +75,7 @@ public class DatePickerTests
         Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
     }
 
-    #region Job 1: show the picker
+    #region Show the picker
     [Fact]
     public void ShowsBoxButtonAndInlinePanelWithTheCalendarHidden()
     {
@@ -100,7 +100,7 @@ public class DatePickerTests
     }
     #endregion
 
-    #region Job 2: open and close
+    #region Open and close
     [Fact]
     public void ButtonOpensOnTheBoxDateThenCloses()
     {
@@ -132,7 +132,7 @@ public class DatePickerTests
     }
     #endregion
 
-    #region Job 3: pick a day
+    #region Pick a day
     [Fact]
     public void PickedDayGoesIntoTheBoxBeforeSelectionChanged()
     {
@@ -159,7 +159,7 @@ public class DatePickerTests
     }
     #endregion
 
-    #region Job 4: DateValue
+    #region DateValue
     [Fact]
     public void DateValueWritesInCustomFormatAndReadsMinValueForNoDate()
     {
@@ -176,7 +176,7 @@ public class DatePickerTests
     }
     #endregion
 
-    #region Job 5: validation
+    #region Validation
     [Fact]
     public void RequiredFieldValidatorReadsTheBoxText()
     {
@@ -215,7 +215,7 @@ public class DatePickerTests
     }
     #endregion
 
-    #region Job 6: style
+    #region Style
     [Fact]
     public void DefaultStyleIsAppliedUnlessTurnedOff()
     {
@@ -249,7 +249,7 @@ public class DatePickerTests
     }
     #endregion
 
-    #region Job 7: postbacks
+    #region Postbacks
     [Fact]
     public void SettingsAndTheOpenCalendarSurviveAPostback()
     {
